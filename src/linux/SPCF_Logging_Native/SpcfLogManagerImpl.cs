@@ -101,6 +101,12 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging
 
         private static void InternalSetConfiguration(ISpcfImmutableConfiguration logConfigData)
         {
+            //first, since changing the repository resets the configuration, SwallowNewLine included
+            if (logConfigData.ContainsKey(UseSharedRepositoryStr))
+            {
+                SpcfLogManager.UseSharedRepository = logConfigData.GetBoolean(UseSharedRepositoryStr);
+            }
+
             if (logConfigData.ContainsKey(InternalDebugConfigStr))
             {
                 SpcfLogManager.InternalDebugging = logConfigData.GetBoolean(InternalDebugConfigStr);
@@ -109,11 +115,6 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging
             if (logConfigData.ContainsKey(SwallowNewLineStr))
             {
                 SpcfLogManager.SwallowNewLine = logConfigData.GetBoolean(SwallowNewLineStr);
-            }
-
-            if (logConfigData.ContainsKey(UseSharedRepositoryStr))
-            {
-                SpcfLogManager.UseSharedRepository = logConfigData.GetBoolean(UseSharedRepositoryStr);
             }
 
             GetLoggerRepository();

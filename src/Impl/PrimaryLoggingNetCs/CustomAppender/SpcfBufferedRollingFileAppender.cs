@@ -128,6 +128,24 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging.CustomAppender
 
 
             /// <summary>
+            /// Nothing to initialize: the buffers are made with the lock, the timer when the file is opened.
+            /// </summary>
+            public override void ActivateOptions()
+            {
+            }
+
+            /// <summary>
+            /// Stop the timer when the appender closes.
+            /// </summary>
+            public override void OnClose()
+            {
+                if (mTimer != null)
+                {
+                    mTimer.Dispose();
+                }
+            }
+
+            /// <summary>
             /// Close the file when the logging is exiting. Use this thread to also dump the buffer to the backup file.
             /// </summary>
             public override void CloseFile()

@@ -1,0 +1,11 @@
+using System;
+
+namespace Intuit.Spc.Foundations.Portability
+{
+    public class SpcfIllegalArgumentException : ArgumentException
+    {
+        public SpcfIllegalArgumentException()
+        {
+        }
+    }
+}
