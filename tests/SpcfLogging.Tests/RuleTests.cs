@@ -113,6 +113,20 @@ namespace SpcfLogging.Tests
             logger.Info("four");
             appender.Close();
             Assert.Equal(new[] { "one", "two", "three", "four" }, Backups(file));
+
+            // BufferTime 0 sets the timer off while the line is still being appended: each line is saved once, in order.
+            String timed = PathOf("Timed.log");
+            Directory.CreateDirectory(timed);
+            appender = new SpcfBufferedRollingFileAppender();
+            appender.BufferTime = 0;
+            logger = JobTests.AddBufferedAppender("Timed", timed, appender);
+            String[] lines = Enumerable.Range(0, 2000).Select(i => "line " + i).ToArray();
+            foreach (String line in lines)
+            {
+                logger.Info(line);
+            }
+            appender.Close();
+            Assert.Equal(lines, Backups(timed));
         }
 
         private static String[] Backups(String file)

@@ -370,8 +370,13 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging.CustomAppender
             /// <param name="stateInfo">not used</param>
             protected void AttemptFlush(object stateInfo) 
             {
-                AcquireLock();
-                ReleaseLock();
+                // Take the appender's own lock, so that the flush does not run while an event is appended.
+                SpcfBufferedRollingFileAppender a = CurrentAppender as SpcfBufferedRollingFileAppender;
+                lock (a.LockObj)
+                {
+                    AcquireLock();
+                    ReleaseLock();
+                }
             }
         }
     }
