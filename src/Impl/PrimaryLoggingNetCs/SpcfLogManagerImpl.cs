@@ -133,7 +133,7 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging
                     for (i = 0; i < logList.Count; )
                     {
                         System.Xml.XmlNode currentNode = logList.Item(i);
-                        String categoryName = currentNode.Attributes.GetNamedItem(SpcfLogManagerImpl.CategoryAttributeName).Value.ToString();
+                        String categoryName = currentNode.Attributes.GetNamedItem(SpcfLogManagerImpl.CategoryAttributeName).Value;
 
                         if (sSecurityLoggerList.Contains(categoryName))
                             currentNode.ParentNode.RemoveChild(currentNode);
@@ -146,7 +146,7 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging
                     for (i = 0; i < appList.Count; )
                     {
                         System.Xml.XmlNode currentNode = appList.Item(i);
-                        String appenderName = currentNode.Attributes.GetNamedItem(SpcfLogManagerImpl.AppenderAttributeName).Value.ToString();
+                        String appenderName = currentNode.Attributes.GetNamedItem(SpcfLogManagerImpl.AppenderAttributeName).Value;
 
                         if (sSecurityAppenderList.Contains(appenderName))
                             currentNode.ParentNode.RemoveChild(currentNode);
@@ -401,7 +401,7 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging
                 for (int i = 0; i < categoryNodeList.Count; i++)
                 {
                     currentNode = categoryNodeList.Item(i);
-                    categoryName = currentNode.Attributes.GetNamedItem(SpcfLogManagerImpl.CategoryAttributeName).Value.ToString();
+                    categoryName = currentNode.Attributes.GetNamedItem(SpcfLogManagerImpl.CategoryAttributeName).Value;
                     sSecurityLoggerList.Add(categoryName);
                     sLoggerHash.Add(categoryName, null);
                 }
@@ -410,7 +410,7 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging
                 for (int i = 0; i < appenderNodeList.Count; i++)
                 {
                     System.Xml.XmlNode appNode = appenderNodeList.Item(i);
-                    String appenderName = appNode.Attributes.GetNamedItem(SpcfLogManagerImpl.AppenderAttributeName).Value.ToString();
+                    String appenderName = appNode.Attributes.GetNamedItem(SpcfLogManagerImpl.AppenderAttributeName).Value;
                     sSecurityAppenderList.Add(appenderName);
                 }
 
