@@ -13,7 +13,7 @@ using Xunit;
 namespace SpcfLogging.Tests
 {
     /// <summary>
-    /// The rules and error paths that the jobs rest on.
+    /// The rules and error paths that those uses rest on.
     /// </summary>
     public class RuleTests : SpcfTestBase
     {
@@ -43,8 +43,8 @@ namespace SpcfLogging.Tests
             SpcfLogManager.InternalDebugging = true;
             String errors = Capture(true, () =>
             {
-                logger.Log(new JobTests.Incident(null, "no priority"));
-                logger.Log(new JobTests.Incident(new UnknownPriority(), "unknown priority"));
+                logger.Log(new UsageTests.Incident(null, "no priority"));
+                logger.Log(new UsageTests.Incident(new UnknownPriority(), "unknown priority"));
             });
 
             Assert.Empty(ReadLines(file));
@@ -70,13 +70,13 @@ namespace SpcfLogging.Tests
         {
             Assert.Throws<SpcfSecurityLoggingConfigurationException>(() => SpcfLogManagerImpl.ValidateSecurityLogging());
             String file = PathOf("Security.log");
-            String complete = JobTests.SecurityXml("Refused.Complete", file);
+            String complete = UsageTests.SecurityXml("Refused.Complete", file);
             SpcfLogManagerImpl.SetSecurityLoggingConfiguration(complete, SpcfLevel.Info);
             AssertRefused(complete);
 
             String appenderOnly = complete.Substring(0, complete.IndexOf("<logger")) + "</log4net>";
             String loggerOnly = "<log4net><logger name=\"Refused.NoAppender\"><level value=\"INFO\" /></logger></log4net>";
-            String noLevel = JobTests.SecurityXml("Refused.NoLevel", file).Replace("<level value=\"ERROR\" />", "");
+            String noLevel = UsageTests.SecurityXml("Refused.NoLevel", file).Replace("<level value=\"ERROR\" />", "");
             foreach (String xml in new[] { appenderOnly, loggerOnly, noLevel })
             {
                 ResettingManager.Reset();
@@ -95,7 +95,7 @@ namespace SpcfLogging.Tests
             String file = PathOf("Buffered.log");
             Directory.CreateDirectory(file);
             SpcfBufferedRollingFileAppender appender = new SpcfBufferedRollingFileAppender();
-            SpcfLogger logger = JobTests.AddBufferedAppender("Buffered", file, appender);
+            SpcfLogger logger = UsageTests.AddBufferedAppender("Buffered", file, appender);
             appender.BufferSize = 5;
             logger.Info("one");
             logger.Info("two");
@@ -119,7 +119,7 @@ namespace SpcfLogging.Tests
             Directory.CreateDirectory(timed);
             appender = new SpcfBufferedRollingFileAppender();
             appender.BufferTime = 0;
-            logger = JobTests.AddBufferedAppender("Timed", timed, appender);
+            logger = UsageTests.AddBufferedAppender("Timed", timed, appender);
             String[] lines = Enumerable.Range(0, 2000).Select(i => "line " + i).ToArray();
             foreach (String line in lines)
             {
@@ -142,7 +142,7 @@ namespace SpcfLogging.Tests
             SpcfBufferedRollingFileAppender appender = new SpcfBufferedRollingFileAppender();
             appender.MaximumFileSize = "1KB";
             appender.MaxSizeRollBackups = 1;
-            SpcfLogger logger = JobTests.AddBufferedAppender("Rolling", file, appender);
+            SpcfLogger logger = UsageTests.AddBufferedAppender("Rolling", file, appender);
             for (int i = 0; i < 20; i++)
             {
                 logger.Info(new String('x', 99));

@@ -20,21 +20,21 @@ using Xunit;
 namespace SpcfLogging.Tests
 {
     /// <summary>
-    /// One test for each job of ../shared/jobs.md.
+    /// One test for each way that a caller uses the library.
     /// </summary>
-    public class JobTests : SpcfTestBase
+    public class UsageTests : SpcfTestBase
     {
         [Fact]
-        public void J1_NamedTypedAndRootLoggersWriteToTheDefaultFile()
+        public void NamedTypedAndRootLoggersWriteToTheDefaultFile()
         {
-            SpcfLogManager.GetLogger("J1.Named").Info("named " + mId);
+            SpcfLogManager.GetLogger("Named").Info("named " + mId);
             SpcfLogManager.GetLogger(typeof(Nested)).Log(SpcfLevel.Warn, "typed " + mId);
             SpcfLogManager.GetLogger((Type)null).Error("root " + mId);
             SpcfLogManager.Logger.Log(null, "no level " + mId);
 
             String log = ReadText(DefaultLog);
-            Assert.Matches(@"INFO  \[J1\.Named\] \[[^\]]+\] named " + mId, log);
-            Assert.Matches(@"WARN  \[SpcfLogging\.Tests\.JobTests\.Nested\] \[[^\]]+\] typed " + mId, log);
+            Assert.Matches(@"INFO  \[Named\] \[[^\]]+\] named " + mId, log);
+            Assert.Matches(@"WARN  \[SpcfLogging\.Tests\.UsageTests\.Nested\] \[[^\]]+\] typed " + mId, log);
             Assert.Matches(@"ERROR \[root\] \[[^\]]+\] root " + mId, log);
             Assert.DoesNotContain("no level " + mId, log);
         }
@@ -44,30 +44,30 @@ namespace SpcfLogging.Tests
         }
 
         [Fact]
-        public void J2_ConfigureLoggerGivesItsOwnFileAndConsole()
+        public void ConfigureLoggerGivesItsOwnFileAndConsole()
         {
-            String file = PathOf("J2.log");
+            String file = PathOf("Configured.log");
             String console = Capture(false, () =>
             {
-                Assert.True(SpcfLogManager.ConfigureLogger("J2", file, SpcfLevel.Info, true));
-                SpcfLogger logger = SpcfLogManager.GetLogger("J2");
+                Assert.True(SpcfLogManager.ConfigureLogger("Configured", file, SpcfLevel.Info, true));
+                SpcfLogger logger = SpcfLogManager.GetLogger("Configured");
                 logger.Debug("under the level");
                 logger.Warn("own file " + mId);
             });
 
             String[] lines = ReadLines(file);
             Assert.Single(lines);
-            Assert.Matches(@"WARN  \[J2\] \[Thread: .+\]  \[Process: " + Environment.ProcessId + @"\] own file " + mId, lines[0]);
+            Assert.Matches(@"WARN  \[Configured\] \[Thread: .+\]  \[Process: " + Environment.ProcessId + @"\] own file " + mId, lines[0]);
             Assert.Contains(lines[0], console);
             Assert.DoesNotContain("own file " + mId, ReadText(DefaultLog));
         }
 
         [Fact]
-        public void J3_ThresholdAndLevelDropLinesAndReturnThePreviousValue()
+        public void ThresholdAndLevelDropLinesAndReturnThePreviousValue()
         {
-            String file = PathOf("J3.log");
-            SpcfLogManager.ConfigureLogger("J3", file, SpcfLevel.All, false);
-            SpcfLogger logger = SpcfLogManager.GetLogger("J3");
+            String file = PathOf("Threshold.log");
+            SpcfLogManager.ConfigureLogger("Threshold", file, SpcfLevel.All, false);
+            SpcfLogger logger = SpcfLogManager.GetLogger("Threshold");
             Assert.True(logger.IsTraceEnabled());
 
             Assert.Same(SpcfLevel.All, SpcfLogManager.SetThreshold(SpcfLevel.Info));
@@ -89,10 +89,10 @@ namespace SpcfLogging.Tests
         }
 
         [Fact]
-        public void J4_BothContextApisShareOneContextAndEventIdsAreForOneLine()
+        public void BothContextApisShareOneContextAndEventIdsAreForOneLine()
         {
-            String file = ConfigureXml("J4", "ALL", "%X{user}|%X{EventID}|%m%n");
-            SpcfLogger logger = SpcfLogManager.GetLogger("J4");
+            String file = ConfigureXml("Context", "ALL", "%X{user}|%X{EventID}|%m%n");
+            SpcfLogger logger = SpcfLogManager.GetLogger("Context");
 
             SpcfLoggerContext.PutContext("user", "bob");
             Assert.Equal("bob", SpcfLogManager.GetContext("user"));
@@ -116,10 +116,10 @@ namespace SpcfLogging.Tests
         }
 
         [Fact]
-        public void J5_AnIncidentIsLoggedAtTheLevelOfItsPriority()
+        public void AnIncidentIsLoggedAtTheLevelOfItsPriority()
         {
-            String file = ConfigureXml("J5", "ALL", "%p %m%n");
-            SpcfLogger logger = SpcfLogManager.GetLogger("J5");
+            String file = ConfigureXml("Incidents", "ALL", "%p %m%n");
+            SpcfLogger logger = SpcfLogManager.GetLogger("Incidents");
             logger.Log(new Incident(SpcfPriority.Error, "e"));
             logger.Log(new Incident(SpcfPriority.Fatal, "f"));
             logger.Log(new Incident(SpcfPriority.Info, "i"));
@@ -148,12 +148,12 @@ namespace SpcfLogging.Tests
         }
 
         [Fact]
-        public void J6_LogMethodWritesOneDebugLineOfNamesAndValues()
+        public void LogMethodWritesOneDebugLineOfNamesAndValues()
         {
-            String file = ConfigureXml("J6", "ALL", "%p %m%n");
-            SpcfLoggerImpl logger = (SpcfLoggerImpl)SpcfLogManager.GetLogger("J6");
+            String file = ConfigureXml("Methods", "ALL", "%p %m%n");
+            SpcfLoggerImpl logger = (SpcfLoggerImpl)SpcfLogManager.GetLogger("Methods");
             logger.LogMethod("Name", new[] { "a", "b" }, new Object[] { 1, null });
-            logger.LogMethod(typeof(JobTests).GetMethod("Sample", BindingFlags.NonPublic | BindingFlags.Static), new Object[] { 2, new String[3] });
+            logger.LogMethod(typeof(UsageTests).GetMethod("Sample", BindingFlags.NonPublic | BindingFlags.Static), new Object[] { 2, new String[3] });
 
             Assert.Equal(new[] { "DEBUG Name a: '1' b: '<null>'", "DEBUG Sample count: '2' names: 'System.String[3]'" }, ReadLines(file));
         }
@@ -163,12 +163,12 @@ namespace SpcfLogging.Tests
         }
 
         [Fact]
-        public void J7_SettingsConfigureTheXmlAndTheThreeSwitches()
+        public void SettingsConfigureTheXmlAndTheThreeSwitches()
         {
-            String file = PathOf("J7.log");
+            String file = PathOf("Settings.log");
             SpcfConfigurationManager manager = new SpcfConfigurationManager();
             SpcfInMemoryConfiguration config = manager.GetConfiguration("SpcfLogger-2");
-            config.SetString("PlatformSpecificLoggerXml", LoggerXml("J7", "WARN", file, "%p %m%n"));
+            config.SetString("PlatformSpecificLoggerXml", LoggerXml("Settings", "WARN", file, "%p %m%n"));
             config.SetString("SPCFLoggingInternalDebugging", "true");
             config.SetString("SPCFLoggingSwallowNewLine", "true");
             config.SetString("SPCFUseSharedRepository", "true");
@@ -177,16 +177,16 @@ namespace SpcfLogging.Tests
             Assert.True(SpcfLogManager.InternalDebugging);
             Assert.True(SpcfLogManager.SwallowNewLine);
             Assert.True(SpcfLogManager.UseSharedRepository);
-            SpcfLogger logger = SpcfLogManager.GetLogger("J7");
+            SpcfLogger logger = SpcfLogManager.GetLogger("Settings");
             logger.Info("under the level");
             logger.Warn("configured\nby XML");
             Assert.Equal(new[] { "WARN configured by XML" }, ReadLines(file));
         }
 
         [Fact]
-        public void J8_SwallowNewLineWritesMessageAndExceptionOnOneLine()
+        public void SwallowNewLineWritesMessageAndExceptionOnOneLine()
         {
-            String file = ConfigureXml("J8", "ALL", "%p %m%n");
+            String file = ConfigureXml("Swallowed", "ALL", "%p %m%n");
             SpcfLogManager.SwallowNewLine = true;
             try
             {
@@ -194,7 +194,7 @@ namespace SpcfLogging.Tests
             }
             catch (Exception e)
             {
-                SpcfLogManager.GetLogger("J8").Error("first\nsecond", e);
+                SpcfLogManager.GetLogger("Swallowed").Error("first\nsecond", e);
             }
 
             String line = Assert.Single(ReadLines(file));
@@ -203,15 +203,15 @@ namespace SpcfLogging.Tests
         }
 
         [Fact]
-        public void J9_SharedRepositoryLogsIntoTheHostsRepository()
+        public void SharedRepositoryLogsIntoTheHostsRepository()
         {
-            ILoggerRepository host = LogManager.GetRepository(typeof(JobTests).Assembly);
+            ILoggerRepository host = LogManager.GetRepository(typeof(UsageTests).Assembly);
             MemoryAppender memory = new MemoryAppender();
             BasicConfigurator.Configure(host, memory);
             try
             {
                 SpcfLogManager.UseSharedRepository = true;
-                SpcfLogManager.GetLogger("J9").Info("shared " + mId);
+                SpcfLogManager.GetLogger("Shared").Info("shared " + mId);
 
                 Assert.Equal("shared " + mId, Assert.Single(memory.GetEvents()).RenderedMessage);
                 Assert.DoesNotContain("shared " + mId, ReadText(DefaultLog));
@@ -223,41 +223,41 @@ namespace SpcfLogging.Tests
         }
 
         [Fact]
-        public void J10_InternalDebuggingReportsTheLibrarysTrouble()
+        public void InternalDebuggingReportsTheLibrarysTrouble()
         {
             String blocked = PathOf("blocked.log");
             Directory.CreateDirectory(blocked);
-            String off = Capture(true, () => SpcfLogManager.ConfigureLogger("J10.Off", blocked, SpcfLevel.All, false));
+            String off = Capture(true, () => SpcfLogManager.ConfigureLogger("Debugging.Off", blocked, SpcfLevel.All, false));
             SpcfLogManager.InternalDebugging = true;
-            String on = Capture(true, () => SpcfLogManager.ConfigureLogger("J10.On", blocked, SpcfLevel.All, false));
+            String on = Capture(true, () => SpcfLogManager.ConfigureLogger("Debugging.On", blocked, SpcfLevel.All, false));
 
             Assert.Equal("", off);
             Assert.Contains("SpcfLogging: Unable to acquire lock on file " + blocked, on);
         }
 
         [Fact]
-        public void J11_SecurityLoggingKeepsItsMinimumLevel()
+        public void SecurityLoggingKeepsItsMinimumLevel()
         {
-            String file = PathOf("J11.log");
-            SpcfLogManagerImpl.SecurityLoggingTestMessage = "J11 test message";
-            SpcfLogManagerImpl.SetSecurityLoggingConfiguration(SecurityXml("J11.Security", file), SpcfLevel.Info);
-            SpcfLoggerImpl logger = (SpcfLoggerImpl)SpcfLogManager.GetLogger("J11.Security");
+            String file = PathOf("Security.log");
+            SpcfLogManagerImpl.SecurityLoggingTestMessage = "Security test message";
+            SpcfLogManagerImpl.SetSecurityLoggingConfiguration(SecurityXml("Security.Minimum", file), SpcfLevel.Info);
+            SpcfLoggerImpl logger = (SpcfLoggerImpl)SpcfLogManager.GetLogger("Security.Minimum");
 
-            Assert.True(SpcfLogManagerImpl.IsSecurityLogger("J11.Security"));
+            Assert.True(SpcfLogManagerImpl.IsSecurityLogger("Security.Minimum"));
             Assert.True(logger.IsSecurityLogger());
             Assert.Null(logger.ToSpecific());
-            Assert.False(SpcfLogManager.ConfigureLogger("J11.Security", PathOf("other.log"), SpcfLevel.Off, false));
+            Assert.False(SpcfLogManager.ConfigureLogger("Security.Minimum", PathOf("other.log"), SpcfLevel.Off, false));
             logger.SetLevel(SpcfLevel.Fatal);
             SpcfLogManager.SetThreshold(SpcfLevel.Fatal);
-            ConfigureXml("J11.Security", "FATAL", "%m%n");
+            ConfigureXml("Security.Minimum", "FATAL", "%m%n");
             SpcfLogManagerImpl.ValidateSecurityLogging();
             logger.Info("after");
 
             Assert.Same(SpcfLevel.Info, logger.Level);
             Assert.Same(SpcfLevel.Info, SpcfLogManager.Threshold);
-            String test = "INFO J11 test message [Logger: \"J11.Security\"]";
+            String test = "INFO Security test message [Logger: \"Security.Minimum\"]";
             Assert.Equal(new[] { test, test, "INFO after" }, ReadLines(file));
-            Assert.False(File.Exists(PathOf("other.log")) || File.Exists(PathOf("J11.Security.log")));
+            Assert.False(File.Exists(PathOf("other.log")) || File.Exists(PathOf("Security.Minimum.log")));
         }
 
         /// <summary>
@@ -270,11 +270,11 @@ namespace SpcfLogging.Tests
         }
 
         [Fact]
-        public void J12_BufferedLinesAreWrittenFirstAndInOrderWhenTheFileOpens()
+        public void BufferedLinesAreWrittenFirstAndInOrderWhenTheFileOpens()
         {
-            String file = PathOf("J12.log");
+            String file = PathOf("Reopened.log");
             Directory.CreateDirectory(file);
-            SpcfLogger logger = AddBufferedAppender("J12", file);
+            SpcfLogger logger = AddBufferedAppender("Reopened", file);
             logger.Info("one");
             logger.Info("two");
             Directory.Delete(file);
@@ -298,7 +298,7 @@ namespace SpcfLogging.Tests
         }
 
         [Fact]
-        public void J13_AnUncaughtExceptionIsLoggedOnTheRootLoggerWithItsThread()
+        public void AnUncaughtExceptionIsLoggedOnTheRootLoggerWithItsThread()
         {
             Thread worker = new Thread(() => { });
             worker.Name = "Worker " + mId;
@@ -310,12 +310,12 @@ namespace SpcfLogging.Tests
         }
 
         [Fact]
-        public void J14_ResetBringsTheDefaultBackAndInstanceReplacesTheManager()
+        public void ResetBringsTheDefaultBackAndInstanceReplacesTheManager()
         {
-            SpcfLogManagerImpl.SetSecurityLoggingConfiguration(SecurityXml("J14.Security", PathOf("J14.log")), SpcfLevel.Error);
+            SpcfLogManagerImpl.SetSecurityLoggingConfiguration(SecurityXml("Reset.Security", PathOf("Reset.log")), SpcfLevel.Error);
             SpcfLogManager.SetThreshold(SpcfLevel.Off);
             ResettingManager.Reset();
-            Assert.False(SpcfLogManagerImpl.IsSecurityLogger("J14.Security"));
+            Assert.False(SpcfLogManagerImpl.IsSecurityLogger("Reset.Security"));
             SpcfLogManager.Logger.Info("default again " + mId);
             Assert.Contains("default again " + mId, ReadText(DefaultLog));
 
@@ -323,8 +323,8 @@ namespace SpcfLogging.Tests
             SpcfLogManager.Instance = manager;
             try
             {
-                SpcfLogManager.GetLogger("J14");
-                Assert.Equal(new[] { "J14" }, manager.mNames);
+                SpcfLogManager.GetLogger("Replaced");
+                Assert.Equal(new[] { "Replaced" }, manager.mNames);
             }
             finally
             {
