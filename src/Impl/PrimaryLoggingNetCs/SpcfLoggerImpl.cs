@@ -41,9 +41,9 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging
                     mSpecificLogger.Log(GetType(), ConvertLevel(level), obj, e);
                 }
             }
-            catch (System.Exception ch)
+            catch (System.Exception ex)
             {
-                SpcfLogManagerImpl.InternalLogError("Exception thrown logging: ", ch);
+                SpcfLogManagerImpl.InternalLogError("Exception thrown logging: ", ex);
             }
         }
 
@@ -270,9 +270,9 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging
                 }
                 Log(SpcfLevel.Debug, buf.ToString(), null);
             }
-            catch (System.Exception ch)
+            catch (System.Exception ex)
             {
-                SpcfLogManagerImpl.InternalLogError("Exception thrown logging method info: ", ch);
+                SpcfLogManagerImpl.InternalLogError("Exception thrown logging method info: ", ex);
             }
         }
 
